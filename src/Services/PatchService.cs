@@ -64,6 +64,11 @@ namespace QuaraVex.Launcher.Services
                 using var stream = await response.Content.ReadAsStreamAsync();
                 using var fileStream = File.Create(localPath);
                 await stream.CopyToAsync(fileStream);
+                fileStream.Close();
+                if (!VerifySha256(localPath, entry.Sha256))
+                {
+                    throw new InvalidDataException($"Downloaded file {entry.Path} does not match its SHA-256.");
+                }
 
                 double recomputed = 30.0 + ((double)(i + 1) / filesToDownload.Count * 70.0);
                 onProgress(recomputed);
