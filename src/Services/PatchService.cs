@@ -70,8 +70,7 @@ namespace QuaraVex.Launcher.Services
                     throw new InvalidDataException($"Downloaded file {entry.Path} does not match its SHA-256.");
                 }
 
-                double recomputed = 30.0 + ((double)(i + 1) / filesToDownload.Count * 70.0);
-                onProgress(recomputed);
+                onProgress(30.0 + ((double)(i + 1) / filesToDownload.Count * 70.0));
             }
 
             onProgress(100.0);
