@@ -1,4 +1,3 @@
-using QuaraVex.Launcher.Services;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -1,5 +1,4 @@
 using QuaraVex.Launcher.Models;
-using QuaraVex.Launcher.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
